@@ -72,15 +72,15 @@ namespace GRouteMap
             };
 
             // The first Close is cancelled so settings can be saved and the WebView2 process
-            // awaited; _canClose then lets the second Close (line 218) pass straight through.
+            // awaited; _canClose then lets the second, internal Close pass straight through.
             // Without the flag the handler would cancel forever.
             Closing += async (s, e) =>
             {
+                if (this._canClose) return;
+
                 // PDF変換中の確認
                 if (this.isPrintToPdf)
                 {
-                    // The PDF check runs before the _canClose test, so even the second, internal
-                    // Close would ask again if a PDF export were still running.
                     if (MessageBoxResult.No == MsgBox.Show(this, Properties.Resources.M_PDFConvert,
                         this.Title, MessageBoxButton.YesNo, MessageBoxImage.Question))
                     {
@@ -88,8 +88,6 @@ namespace GRouteMap
                         return;
                     }
                 }
-
-                if (this._canClose) return;
 
                 e.Cancel = true;
                 // The window is hidden at once so the user sees it close while the asynchronous

@@ -1,0 +1,18 @@
+namespace GRouteMap
+{
+    public class MainWindowViewModel
+    {
+        private readonly string _page;
+
+        public MainWindowViewModel(string page)
+        {
+            _page = page;
+        }
+
+        // マップのページ
+        public string Uri => _page;
+
+        // ページに渡すホストオブジェクト
+        public MapHost MapHost { get; } = new MapHost();
+    }
+}
