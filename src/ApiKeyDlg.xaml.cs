@@ -8,7 +8,6 @@ namespace GRouteMap
         {
             InitializeComponent();
             keyBox.Text = Properties.Settings.Default.ApiKey;
-            keyBox.Focus();
         }
         //-------------------------------------------------------------------------------------
         private void Ok_Click(object sender, RoutedEventArgs e)
