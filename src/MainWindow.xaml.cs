@@ -693,7 +693,15 @@ namespace GRouteMap
             };
             if (sfd.ShowDialog(this) == false) return;
 
-            System.IO.Stream? stream = sfd.OpenFile();
+            System.IO.Stream? stream;
+            try
+            {
+                stream = sfd.OpenFile();
+            }
+            catch (Exception)
+            {
+                stream = null;  // 書き込めないファイル
+            }
             if ((stream == null) || !SaveFrame(stream, route))
             {
                 MsgBox.Show( this, Properties.Resources.E_FileSave + "\n\n" + sfd.FileName, this.Title,
@@ -789,9 +797,11 @@ namespace GRouteMap
                         this.Title, MessageBoxButton.OK, result ? MessageBoxImage.Information : MessageBoxImage.Warning);
                 }
             }
-            catch (NotImplementedException notImplEx)
+            catch (Exception ex)
             {
-                MsgBox.Show(this, Properties.Resources.E_PDFEnd + "\n" + notImplEx.Message, this.Title,
+                // 失敗時も PDF 変換中フラグを戻す
+                this.isPrintToPdf = false;
+                MsgBox.Show(this, Properties.Resources.E_PDFEnd + "\n" + ex.Message, this.Title,
                             MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
