@@ -631,12 +631,9 @@ namespace GRouteMap
         //-------------------------------------------------------------------------------------
         private void RevButton_Click(object sender, RoutedEventArgs e)
         {
-            var tmp = Address1;
-            var tmp1 = Address2;
-            string tmp2 = Address2.Text;
-            string tmp3 = Address1.Text;
-            tmp.Text = tmp2;
-            tmp1.Text = tmp3;
+            string tmp = Address1.Text;
+            Address1.Text = Address2.Text;
+            Address2.Text = tmp;
         }
         //-------------------------------------------------------------------------------------
         private void AddMarker_Click(object sender, RoutedEventArgs e)
