@@ -383,9 +383,7 @@ namespace GRouteMap
 
         public CustomPopupPlacement[] placePopup(Size popupSize, Size targetSize, Point offset)
         {
-            CustomPopupPlacement ttt1 = new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Vertical);
-            CustomPopupPlacement[] ttt = { ttt1 };
-            return ttt;
+            return new[] { new CustomPopupPlacement(new Point(0, 0), PopupPrimaryAxis.Vertical) };
         }
         //-------------------------------------------------------------------------------------
         private void ShowContextMenu()
