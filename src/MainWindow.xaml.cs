@@ -569,10 +569,8 @@ namespace GRouteMap
             // inverted.
             int mode = (bool)route0.IsChecked ? 0 : (bool)route1.IsChecked ? 1 : 3;
             bool waypoints = true;
-            var highways = false;
-            var tolls = false;
-            highways = cbHighways.IsChecked ?? false;
-            tolls = cbTolls.IsChecked ?? false;
+            bool highways = cbHighways.IsChecked ?? false;
+            bool tolls = cbTolls.IsChecked ?? false;
             setParam(mode, waypoints, !highways, !tolls);
 
             // The change test must run before the settings are overwritten below.
