@@ -142,7 +142,7 @@ namespace GRouteMap
             catch (Exception) { }
         }
         //-------------------------------------------------------------------------------------
-        private async Task InitializeAsync(MainWindowViewModel host)
+        private async Task InitializeAsync(MainWindowViewModel model)
         {
             //作業フォルダの中にキャッシュフォルダを作成して、それを userDataFolder に指定する。
             try
@@ -155,7 +155,7 @@ namespace GRouteMap
 
                 // The page reaches the MapHost object by this name; the script and this string
                 // must match.
-                webView.CoreWebView2.AddHostObjectToScript("MapHost", host.MapHost);
+                webView.CoreWebView2.AddHostObjectToScript("MapHost", model.MapHost);
                 // Marker images are served from App.External under the host name "Marks", and
                 // AddMarker_Click builds its URLs against that host.
                 webView.CoreWebView2.SetVirtualHostNameToFolderMapping("Marks", App.External,
@@ -174,7 +174,6 @@ namespace GRouteMap
                         $"if(routeOK){{mapdiv.style.width = \"{width}px\"; route.style.width = \"{widthR}px\"; route.style.marginLeft = \"{width}px\";}}");
                 };
 
-                MainWindowViewModel model = DataContext as MainWindowViewModel;
                 NavigateToLargeString(model.Uri);
             }
             catch (Exception ex)
