@@ -174,7 +174,7 @@ namespace GRouteMap
                         $"if(routeOK){{mapdiv.style.width = \"{width}px\"; route.style.width = \"{widthR}px\"; route.style.marginLeft = \"{width}px\";}}");
                 };
 
-                NavigateToLargeString(model.Uri);
+                NavigateToLargeString(model.Html);
             }
             catch (Exception ex)
             {

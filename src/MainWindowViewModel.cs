@@ -9,8 +9,8 @@ namespace GRouteMap
             _page = page;
         }
 
-        // マップのページ
-        public string Uri => _page;
+        // マップのページ (HTML)
+        public string Html => _page;
 
         // ページに渡すホストオブジェクト
         public MapHost MapHost { get; } = new MapHost();
