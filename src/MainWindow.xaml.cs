@@ -293,10 +293,9 @@ namespace GRouteMap
                 if (api.ShowDialog() ?? false) apiKey = Properties.Settings.Default.ApiKey;
             }
 
-            string exe = App.External;
             string initSource = string.Empty;
 
-            FileInfo initFile = new FileInfo(Path.Combine(exe, iconFile));
+            FileInfo initFile = new FileInfo(Path.Combine(App.External, iconFile));
             if (initFile.Exists)
             {
                 string iTmp = Path.GetTempFileName();
