@@ -822,9 +822,9 @@ namespace GRouteMap
         {
             await webView.ExecuteScriptAsync($"dispRoute({JsonSerializer.Serialize(from ?? string.Empty)},{JsonSerializer.Serialize(to ?? string.Empty)})");
         }
-        public async void addMarker(string micon)           // マーカーを追加する  
+        public async void addMarker(string markerIcon)      // マーカーを追加する  
         {
-            await webView.ExecuteScriptAsync("addMarker(\"" + micon + "\")");
+            await webView.ExecuteScriptAsync("addMarker(\"" + markerIcon + "\")");
         }
         public async void removeMarker()                    // マーカーを削除する 
         {
