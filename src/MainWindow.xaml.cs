@@ -548,8 +548,8 @@ namespace GRouteMap
         {
             // The clicked "×" button sits inside a ComboBoxItem, and its Content is the place
             // string bound in the template.
-            string tag = (string)(Libs.FindAncestor<ComboBoxItem>(sender as FrameworkElement)).Content;
-            int index = Properties.Settings.Default.MRUList.IndexOf(tag);
+            string place = (string)(Libs.FindAncestor<ComboBoxItem>(sender as FrameworkElement)).Content;
+            int index = Properties.Settings.Default.MRUList.IndexOf(place);
             if (index < 0) return;
             Properties.Settings.Default.MRUList.RemoveAt(index);
         }
